@@ -11,7 +11,7 @@ public class SaveBackupTests
     static readonly ModEntry entry = new ModEntry { Info = new ModInfo { Id = "SaveBackupMod" }, Path = Directory.CreateTempSubdirectory().FullName };
     const string backups = "SaveBackup";
 
-    // The host's part, once: the game folder made current, Load, and the mod turned on.
+    // The host's part, once: the game folder made current, then Load; Start turns the mod on.
     static SaveBackupTests()
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
