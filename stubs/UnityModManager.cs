@@ -41,8 +41,9 @@ namespace UnityModManagerNet
 
             public static T Load<T>(ModEntry modEntry) where T : ModSettings, new()
             {
-                if (!File.Exists(GetPath(modEntry))) return new T();
-                using (var reader = File.OpenRead(GetPath(modEntry)))
+                var path = GetPath(modEntry);
+                if (!File.Exists(path)) return new T();
+                using (var reader = File.OpenRead(path))
                     return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
             }
         }
