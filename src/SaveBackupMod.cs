@@ -140,8 +140,17 @@ namespace SaveBackupMod
                 }
                 // The save is copied before the game writes it, so the backup holds the previous
                 // on-disk state. Overwrite is on in case two backups share a tick.
-                File.Copy(spFullPath + saveextension,save, true);
-                File.Copy(gDataFullPath + gsaveextension, gsave, true);
+                // A missing or locked file skips the backup; the game's own save still goes on.
+                try
+                {
+                    File.Copy(spFullPath + saveextension,save, true);
+                    File.Copy(gDataFullPath + gsaveextension, gsave, true);
+                }
+                catch (IOException e)
+                {
+                    logger.Log(e.Message);
+                    return;
+                }
                 DeleteOldSave();
             }
 

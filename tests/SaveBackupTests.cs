@@ -49,6 +49,9 @@ public class SaveBackupTests
         Assert.Equal("earlier", File.ReadAllText(Copies("a.save").Single()));
         Assert.Equal("global", File.ReadAllText(Copies("GlobalData.gsave").Single()));
         Assert.NotEqual("earlier", File.ReadAllText("saves/a.save"));
+        File.Delete("saves/a.save");
+        new MainManager().Save();
+        Assert.True(File.Exists("saves/a.save"));
     }
 
     [Fact]
