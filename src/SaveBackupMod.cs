@@ -82,11 +82,11 @@ namespace SaveBackupMod
             {
                 return;
             }
-            MainManager_path.SaveBackup();
+            MainManager_Patch.SaveBackup();
         }
 
         [HarmonyPatch(typeof(MainManager), "Save")]
-        public static class MainManager_path
+        public static class MainManager_Patch
         {
             /// <summary>
             /// Paths are resolved once, when the class is first used.
