@@ -117,11 +117,11 @@ namespace SaveBackupMod
 
             public static void SaveBackup()
             {
-                string f2 = GameWatch.Instance.LoadFile;
-                string spFullPath = GFileUtil.LocateFile("/saves/" + f2);
+                string loadFile = GameWatch.Instance.LoadFile;
+                string spFullPath = GFileUtil.LocateFile("/saves/" + loadFile);
                 string gDataFullPath = GFileUtil.LocateFile("/saves/" + gfname);
 
-                string bpFullPath = bpath + f2;
+                string bpFullPath = bpath + loadFile;
                 string bgDataFullPath = bpath + gfname;
 
                 logger.Log("开始保存了");
@@ -169,16 +169,16 @@ namespace SaveBackupMod
                     // are never deleted here.
                     if (Path.GetFileNameWithoutExtension(fileInfo.Name) == GameWatch.Instance.LoadFile + saveextension)
                     {
-                        if (long.TryParse(fileInfo.Extension.Remove(0,1), out var tmp))
+                        if (long.TryParse(fileInfo.Extension.Remove(0,1), out var ticks))
                         {
-                            saves.Add(tmp, file);
+                            saves.Add(ticks, file);
                         }
                     }
                     else if (Path.GetFileNameWithoutExtension(fileInfo.Name) == gfname + gsaveextension)
                     {
-                        if (long.TryParse(fileInfo.Extension.Remove(0,1), out var tmp))
+                        if (long.TryParse(fileInfo.Extension.Remove(0,1), out var ticks))
                         {
-                            gsaves.Add(tmp, file);
+                            gsaves.Add(ticks, file);
                         }
                     }
                 }
@@ -188,9 +188,9 @@ namespace SaveBackupMod
                 saveks.Sort();
                 while (saveks.Count > settings.MaxSaveCount)
                 {
-                    var tmp = saveks.First();
-                    saveks.Remove(tmp);
-                    File.Delete(saves[tmp]);
+                    var ticks = saveks.First();
+                    saveks.Remove(ticks);
+                    File.Delete(saves[ticks]);
                 }
                 var gsaveks = gsaves.Keys.ToList();
                 gsaveks.Sort();
@@ -199,9 +199,9 @@ namespace SaveBackupMod
                 // just made.
                 while (gsaveks.Count > settings.MaxSaveCount)
                 {
-                    var tmp = gsaveks.First();
-                    gsaveks.Remove(tmp);
-                    File.Delete(gsaves[tmp]);
+                    var ticks = gsaveks.First();
+                    gsaveks.Remove(ticks);
+                    File.Delete(gsaves[ticks]);
                 }
             }
 
