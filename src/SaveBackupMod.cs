@@ -126,11 +126,10 @@ namespace SaveBackupMod
 
                 logger.Log("开始保存了");
 
-                DateTime dateTime = DateTime.Now;
                 // Ticks give a sortable numeric suffix such as ".638400000000000000";
                 // DeleteOldSave reads it back to order copies, so the format must stay digits
                 // only.
-                string time = "." + dateTime.Ticks;
+                string time = "." + DateTime.Now.Ticks;
                 string save = bpFullPath + saveextension + time;
                 string gsave = bgDataFullPath + gsaveextension + time;
 
